@@ -598,7 +598,7 @@ namespace CalculadoraAcessivel.Matematica
                     : new Racional(BigInteger.One, BigInteger.Pow(10, -casas));
                 Racional vezes = x.Exato * mult;
                 Racional meio = new Racional(1, 2);
-                Racional r = vezes.Sinal >= 0 ? (vezes + meio).Piso() : -((-vezes + meio).Piso());
+                BigInteger r = vezes.Sinal >= 0 ? (vezes + meio).Piso() : -((-vezes + meio).Piso());
                 return Valor.De(new Racional(r) / mult);
             }
             if (casas >= 0 && casas <= 15)

@@ -32,6 +32,79 @@ namespace CalculadoraAcessivel.Interface
         private GuidedHelpController ajuda;
         private bool iniciando = true;
 
+        public JanelaPrincipal(Armazenamento armazenamento)
+        {
+            this.armazenamento = armazenamento;
+            cfg = armazenamento.Atual;
+            Text = "Calculadora Acessível";
+            AutoScaleMode = AutoScaleMode.Dpi;
+            Size = new Size(cfg.Largura, cfg.Altura);
+            MinimumSize = new Size(640, 480);
+            StartPosition = FormStartPosition.CenterScreen;
+            if (cfg.Maximizada) WindowState = FormWindowState.Maximized;
+
+            // A fala e a ajuda vêm antes dos painéis, que registram as dicas ao serem montados.
+            notificador = new HelpNotificationControl { Size = Size.Empty, TabStop = false, AccessibleName = "Avisos" };
+            fala = new WinFormsSpeechController(this, cfg.Fala);
+            ajuda = new GuidedHelpController(this, cfg.Ajuda, Voz.Anunciar);
+            fala.ReservedKey = TeclaReservada;
+            fala.OptionsChanged += AoMudarOpcoesFala;
+            fala.StatusMessage += AoSituacaoFala;
+            ajuda.OptionsChanged += AoMudarOpcoesAjuda;
+            ajuda.Announcement += AoAvisoAjuda;
+            ajuda.StatusMessage += AoSituacaoAjuda;
+            Voz.Fala = fala;
+            Voz.Ajuda = ajuda;
+            Voz.Notificador = notificador;
+            Voz.Situacao = MostrarSituacao;
+
+            real = new ContextoReal();
+            inteiro = new ContextoInteiro();
+            basica = new PainelBasica(real);
+            cientifica = new PainelCientifica(real);
+            programador = new PainelProgramador(inteiro);
+            geometria = new PainelGeometria();
+            modos = new PainelModo[] { basica, cientifica, programador, geometria };
+            guias = new TabControl { Dock = DockStyle.Fill, AccessibleName = "Modos da calculadora" };
+            foreach (PainelModo m in modos)
+            {
+                TabPage pagina = new TabPage(m.Titulo) { AccessibleName = m.Titulo, UseVisualStyleBackColor = true };
+                pagina.Controls.Add(m);
+                guias.TabPages.Add(pagina);
+                if (m.Area != null) { m.Area.FalarDetalhes = DetalhesFalados; m.Area.ContinuarDoResultado = ContinuarAtivo; }
+                m.FerramentaAutomatica = FerramentaAutomaticaAtiva;
+                m.AvisarPassoAPasso = AvisarPassoAPasso;
+            }
+            guias.SelectedIndex = cfg.Modo;
+            guias.SelectedIndexChanged += AoTrocarGuia;
+
+            itensModo = new ToolStripMenuItem[4];
+            menu = new MenuStrip { AccessibleName = "Menu principal" };
+            MontarMenu();
+            MainMenuStrip = menu;
+            situacao = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
+            rotuloMemoria = new ToolStripStatusLabel();
+            rotuloModo = new ToolStripStatusLabel();
+            barra = new StatusStrip { AccessibleName = "Barra de status" };
+            barra.Items.AddRange(new ToolStripItem[] { situacao, rotuloMemoria, rotuloModo });
+            Controls.Add(guias);
+            Controls.Add(notificador);
+            Controls.Add(menu);
+            Controls.Add(barra);
+
+            // O que AoFechar e Sincronizar guardaram volta.
+            basica.Area.ImportarHistorico(cfg.HistoricoBasica);
+            cientifica.Area.ImportarHistorico(cfg.HistoricoCientifica);
+            programador.Area.ImportarHistorico(cfg.HistoricoProgramador);
+            for (int i = 0; i < modos.Length; i++)
+                if (modos[i].Ferramentas != null) modos[i].Ferramentas.Selecao = cfg.Ferramentas[i];
+            AtualizarMemoria();
+            AplicarConfiguracoes();
+
+            Shown += AoMostrar;
+            FormClosing += AoFechar;
+        }
+
         private ToolStripMenuItem Item(ToolStripMenuItem pai, string texto, Keys atalho, EventHandler acao)
         {
             ToolStripMenuItem item = new ToolStripMenuItem(texto, null, acao);

@@ -7,7 +7,6 @@ using Formatacao = CalculadoraAcessivel.Matematica.Formatacao;
 using ContextoReal = CalculadoraAcessivel.Matematica.ContextoReal;
 using Valor = CalculadoraAcessivel.Matematica.Valor;
 using Racional = CalculadoraAcessivel.Matematica.Racional;
-using SistemaNumerico = CalculadoraAcessivel.Matematica.SistemaNumerico;
 using ErroCalculo = CalculadoraAcessivel.Matematica.ErroCalculo;
 
 namespace CalculadoraAcessivel.Ferramentas

@@ -347,7 +347,7 @@ namespace CalculadoraAcessivel.Matematica
             return 99;
         }
 
-        public static BigInteger LerNaBase(string digitos, int b, int posicao)
+        public static BigInteger LerNaBase(string digitos, int b, int posicao = -1)
         {
             BigInteger resultado = BigInteger.Zero;
             bool algum = false;

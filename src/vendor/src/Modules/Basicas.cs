@@ -21,7 +21,7 @@ namespace CalculadoraAcessivel.Ferramentas
             // ------------------------------------------------------------------ Frações
             f.Add(Nova("Frações", "Simplificar fração",
                 "Simplifica uma fração dividindo numerador e denominador pelo MDC. Mostra também o número misto e o decimal, inclusive dízimas periódicas.",
-                e => { Racional r = Fracoes.Simplificar(e.Int(0), e.Int(1)); return Fracoes.ParaSaida(r); },
+                e => { ResultadoCalculo r = Fracoes.Simplificar(e.Int(0), e.Int(1)); return Fracoes.ParaSaida(r); },
                 Campo.N("Numerador", "Número de cima da fração, um inteiro."),
                 Campo.N("Denominador", "Número de baixo da fração, um inteiro diferente de zero.")));
 
