@@ -1,0 +1,70 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using CalculadoraAcessivel.Interface;
+
+namespace CalculadoraAcessivel.Testes
+{
+    /// <summary>Abre a janela como Programa.Main a abre, com as configurações numa pasta temporária.</summary>
+    internal static class Janela
+    {
+        public static readonly string PastaConfiguracoes = Path.Combine(Path.GetTempPath(), "calculadora-acessivel-testes-" + Guid.NewGuid().ToString("N"));
+
+        static Janela()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", PastaConfiguracoes);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
+        }
+
+        public static string Dados { get { return Pastas.Dados; } }
+
+        /// <summary>Sem arquivo de configurações guardado: como na primeira abertura.</summary>
+        public static void ApagarConfiguracoes()
+        {
+            foreach (string arquivo in Directory.GetFiles(Dados)) File.Delete(arquivo);
+        }
+
+        public static JanelaPrincipal Abrir()
+        {
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("pt-BR");
+            Armazenamento logo = new Armazenamento();
+            logo.Carregar();
+            return new JanelaPrincipal(logo);
+        }
+
+        public static JanelaPrincipal Nova()
+        {
+            ApagarConfiguracoes();
+            return Abrir();
+        }
+
+        public static T Modo<T>(this JanelaPrincipal janela) where T : PainelModo
+        {
+            TabControl guias = janela.Controls.OfType<TabControl>().Single();
+            return guias.TabPages.Cast<TabPage>().Select(p => p.Controls[0]).OfType<T>().Single();
+        }
+
+        /// <summary>Clica no item do menu pelo caminho dos textos sem o "&amp;", como "Memória/Guardar".</summary>
+        public static ToolStripMenuItem Menu(this JanelaPrincipal janela, string caminho)
+        {
+            ToolStripItemCollection itens = janela.MainMenuStrip.Items;
+            ToolStripMenuItem item = null;
+            foreach (string parte in caminho.Split('/'))
+            {
+                item = itens.OfType<ToolStripMenuItem>().First(i => i.Text.Replace("&", "").StartsWith(parte, StringComparison.Ordinal));
+                itens = item.DropDownItems;
+            }
+            return item;
+        }
+
+        public static string Calcular(this AreaExpressao area, string conta)
+        {
+            area.Entrada.Text = conta;
+            area.Calcular();
+            return area.Resultado.Text;
+        }
+    }
+}
