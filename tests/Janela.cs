@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CalculadoraAcessivel.Interface;
+using Xunit;
 
 namespace CalculadoraAcessivel.Testes
 {
@@ -58,6 +60,37 @@ namespace CalculadoraAcessivel.Testes
                 itens = item.DropDownItems;
             }
             return item;
+        }
+
+        /// <summary>Faz o que abre uma janela modal e, com ela aberta, lê o que ela mostra e a fecha.</summary>
+        public static void Dialogo<T>(Action abrir, Action<T> ler) where T : Form
+        {
+            Exception falha = null;
+            bool lida = false;
+            System.Windows.Forms.Timer relogio = new System.Windows.Forms.Timer { Interval = 50 };
+            relogio.Tick += delegate
+            {
+                T dialogo = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialogo == null || !dialogo.Visible) return;
+                relogio.Stop();
+                try { ler(dialogo); } catch (Exception e) { falha = e; }
+                lida = true;
+                dialogo.Close();
+            };
+            relogio.Start();
+            try { abrir(); }
+            finally { relogio.Dispose(); }
+            if (falha != null) throw new Exception("Ao ler " + typeof(T).Name + ": " + falha.Message, falha);
+            Assert.True(lida, typeof(T).Name + " não abriu.");
+        }
+
+        public static IEnumerable<Control> Todos(this Control raiz)
+        {
+            foreach (Control c in raiz.Controls)
+            {
+                yield return c;
+                foreach (Control d in c.Todos()) yield return d;
+            }
         }
 
         public static string Calcular(this AreaExpressao area, string conta)
