@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using CalculadoraAcessivel.Ferramentas;
 using CalculadoraAcessivel.Interface;
 using Xunit;
 
@@ -47,6 +48,34 @@ namespace CalculadoraAcessivel.Testes
         {
             TabControl guias = janela.Controls.OfType<TabControl>().Single();
             return guias.TabPages.Cast<TabPage>().Select(p => p.Controls[0]).OfType<T>().Single();
+        }
+
+        public static PainelModo Modo(this JanelaPrincipal janela, int indice)
+        {
+            return (PainelModo)janela.Controls.OfType<TabControl>().Single().TabPages[indice].Controls[0];
+        }
+
+        /// <summary>
+        /// Usa uma ferramenta como no painel: escolhe a categoria e a ferramenta, preenche os campos
+        /// ("Rótulo=valor"; nas listas, o texto da opção), calcula e devolve os Resultados.
+        /// </summary>
+        public static string Usar(this PainelFerramentas painel, string categoria, string ferramenta, params string[] campos)
+        {
+            painel.Categoria.SelectedItem = categoria;
+            painel.Ferramenta.SelectedItem = painel.Ferramenta.Items.Cast<ItemFerramenta>().Single(i => i.F.Nome == ferramenta);
+            Campo[] definidos = ((ItemFerramenta)painel.Ferramenta.SelectedItem).F.Campos;
+            List<Control> controles = painel.Categoria.Parent.Todos().ToList();
+            foreach (string campo in campos)
+            {
+                string[] par = campo.Split(new[] { '=' }, 2);
+                if (par[0] == painel.Unidade.AccessibleName) { painel.Unidade.SelectedItem = par[1]; continue; }
+                bool lista = definidos.Single(c => c.Rotulo == par[0]).Opcoes != null;
+                Control alvo = controles.First(c => c.AccessibleName == par[0] && (lista ? c is ComboBox : c is TextBox));
+                if (lista) ((ComboBox)alvo).SelectedItem = par[1];
+                else alvo.Text = par[1];
+            }
+            painel.Executar(true);
+            return painel.Resultados.Text;
         }
 
         /// <summary>Clica no item do menu pelo caminho dos textos sem o "&amp;", como "Memória/Guardar".</summary>

@@ -48,7 +48,7 @@ namespace CalculadoraAcessivel.Ferramentas
                 return new Sugestao("Raiz e simplificação de radicais", new string[] { m.Groups[1].Value, m.Groups[2].Success ? m.Groups[2].Value : "2" });
             if ((m = M(t, @"√\s*(\d+(?:[.,]\d+)?)")).Success)
                 return new Sugestao("Raiz e simplificação de radicais", new string[] { m.Groups[1].Value, "2" });
-            if ((m = M(t, @"([+\-]?\d+(?:[.,]\d+)?)\s*(?:\^|\*\*)\s*([+\-]?\d+(?:[.,]\d+)?)")).Success)
+            if ((m = M(t, @"(\d+(?:[.,]\d+)?)\s*(?:\^|\*\*)\s*([+\-]?\d+(?:[.,]\d+)?)")).Success)
                 return new Sugestao("Potência passo a passo", new string[] { m.Groups[1].Value, m.Groups[2].Value });
             if ((m = M(t, @"([+\-]?\d+(?:[.,]\d+)?)\s*%\s*(?:de|of)\s*([+\-]?\d+(?:[.,]\d+)?)")).Success)
                 return new Sugestao("Quanto é X% de um valor", new string[] { m.Groups[1].Value, m.Groups[2].Value });

@@ -659,7 +659,7 @@ namespace CalculadoraAcessivel.Matematica
                 return v;
             }
 
-            return v;
+            return double.Parse(v.ToString("G15", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
         }
 
         public override string ToString()

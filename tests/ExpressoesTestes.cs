@@ -1,0 +1,35 @@
+using CalculadoraAcessivel.Interface;
+using Xunit;
+
+namespace CalculadoraAcessivel.Testes
+{
+    public class ExpressoesTestes
+    {
+        [Fact]
+        public void ResultadosInteirosNaoSaemUmaUnidadeErrados()
+        {
+            using (JanelaPrincipal janela = Janela.Nova())
+            {
+                AreaExpressao area = janela.Modo<PainelCientifica>().Area;
+                Assert.Equal("30", area.Calcular("teto(asen(0,5))"));
+                Assert.Equal("30", area.Calcular("trunc(graus(pi/6))"));
+                area.Calcular("a = asen(0,5)");
+                Assert.Equal("0", area.Calcular("a - 30"));
+                janela.Menu("Opções/Alternar a unidade de ângulo").PerformClick();
+                Assert.Equal("1", area.Calcular("trunc(2*sen(pi/6))"));
+            }
+        }
+
+        [Fact]
+        public void MenosNaFrenteDaPotenciaNaoEntraNaBase()
+        {
+            using (JanelaPrincipal janela = Janela.Nova())
+            {
+                PainelBasica basica = janela.Modo<PainelBasica>();
+                Assert.StartsWith("-4", basica.Area.Calcular("-2^2"));
+                Assert.Equal("Expressão numérica", basica.Ferramentas.Ferramenta.Text);
+                Assert.StartsWith("Resultado: -4\r\n", basica.Ferramentas.Resultados.Text);
+            }
+        }
+    }
+}
