@@ -31,6 +31,7 @@ namespace CalculadoraAcessivel.Interface
         private WinFormsSpeechController fala;
         private GuidedHelpController ajuda;
         private bool iniciando = true;
+        private bool trocaPeloMenu;
 
         public JanelaPrincipal(Armazenamento armazenamento)
         {
@@ -87,6 +88,7 @@ namespace CalculadoraAcessivel.Interface
             rotuloModo = new ToolStripStatusLabel();
             barra = new StatusStrip { AccessibleName = "Barra de status" };
             barra.Items.AddRange(new ToolStripItem[] { situacao, rotuloMemoria, rotuloModo });
+            cientifica.Angulo.SelectedIndexChanged += delegate { AtualizarNomeGuias(); };
             Controls.Add(guias);
             Controls.Add(notificador);
             Controls.Add(menu);
@@ -302,7 +304,7 @@ namespace CalculadoraAcessivel.Interface
             AtualizarNomeGuias();
             AtualizarMenus();
             if (iniciando) return;
-            bool viaTeclado = guias.Focused;
+            bool viaTeclado = guias.Focused && !trocaPeloMenu;
             if (!viaTeclado || Voz.FalaAtiva) Voz.Anunciar(ModoAtual.Apresentacao, foiAlerta: true);
             if (!viaTeclado) BeginInvoke((Action)delegate { ModoAtual.FocarInicio(); });
         }
@@ -310,7 +312,10 @@ namespace CalculadoraAcessivel.Interface
         private void TrocarModo(int indice)
         {
             if (guias.SelectedIndex == indice) { ModoAtual.FocarInicio(); Voz.Anunciar(ModoAtual.Apresentacao, foiAlerta: true); return; }
+            // No Mono, o TabControl toma o foco ao trocar de guia: a troca pelo menu não é a do teclado nas guias.
+            trocaPeloMenu = true;
             guias.SelectedIndex = indice;
+            trocaPeloMenu = false;
         }
 
         private void IrParaExpressao()

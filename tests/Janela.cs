@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CalculadoraAcessivel.Ferramentas;
@@ -90,6 +91,42 @@ namespace CalculadoraAcessivel.Testes
             }
             return item;
         }
+
+        /// <summary>Mostra a janela; a pergunta da fala nativa da primeira abertura recebe "Não".</summary>
+        public static void Mostrar(this JanelaPrincipal janela)
+        {
+            System.Windows.Forms.Timer relogio = new System.Windows.Forms.Timer { Interval = 50 };
+            relogio.Tick += delegate { ResponderMensagens(); };
+            relogio.Start();
+            janela.Show();
+            Esperar(300);
+            relogio.Dispose();
+        }
+
+        /// <summary>Fecha as caixas de mensagem abertas, respondendo "Não" às perguntas; devolve se havia alguma.</summary>
+        public static bool ResponderMensagens()
+        {
+            List<Form> caixas = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList();
+            foreach (Form caixa in caixas) caixa.DialogResult = DialogResult.No;
+            return caixas.Count > 0;
+        }
+
+        public static void Esperar(int milissegundos)
+        {
+            int fim = Environment.TickCount + milissegundos;
+            while (Environment.TickCount < fim) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        /// <summary>Pressiona e solta uma tecla no controle, como o teclado faria.</summary>
+        public static void Tecla(this Control controle, Keys tecla)
+        {
+            foreach (string evento in new[] { "OnKeyDown", "OnKeyUp" })
+                typeof(Control).GetMethod(evento, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controle, new object[] { new KeyEventArgs(tecla) });
+        }
+
+        public static string Situacao(this JanelaPrincipal janela) { return janela.Controls.OfType<StatusStrip>().Single().Items[0].Text; }
+
+        public static string RotuloMemoria(this JanelaPrincipal janela) { return janela.Controls.OfType<StatusStrip>().Single().Items[1].Text; }
 
         /// <summary>Faz o que abre uma janela modal e, com ela aberta, lê o que ela mostra e a fecha.</summary>
         public static void Dialogo<T>(Action abrir, Action<T> ler) where T : Form

@@ -4,6 +4,7 @@
 // de telas não é refeita: HelpNotificationControl escreve cada aviso numa linha "aviso: ..." na saída padrão.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace AjudaGuiada
@@ -73,6 +74,7 @@ namespace AjudaGuiada
             Options = options;
             janela.KeyPreview = true;
             janela.KeyDown += TeclaDescida;
+            janela.Disposed += delegate { Dispose(); };
             relogio.Tick += delegate { Verificar(); };
         }
 
@@ -139,7 +141,7 @@ namespace AjudaGuiada
         // O foco é conferido a cada 100 ms; a dica sai quando ele fica parado no mesmo controle pela espera escolhida.
         private void Verificar()
         {
-            Control c = Form.ActiveForm ?? janela;
+            Control c = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.ContainsFocus) ?? janela;
             while (c is ContainerControl && !(c is UpDownBase) && ((ContainerControl)c).ActiveControl != null) c = ((ContainerControl)c).ActiveControl;
             if (c != focado)
             {
