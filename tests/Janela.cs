@@ -23,12 +23,10 @@ namespace CalculadoraAcessivel.Testes
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
         }
 
-        public static string Dados { get { return Pastas.Dados; } }
-
         /// <summary>Sem arquivo de configurações guardado: como na primeira abertura.</summary>
         public static void ApagarConfiguracoes()
         {
-            foreach (string arquivo in Directory.GetFiles(Dados)) File.Delete(arquivo);
+            foreach (string arquivo in Directory.GetFiles(Pastas.Dados)) File.Delete(arquivo);
         }
 
         public static JanelaPrincipal Abrir()
