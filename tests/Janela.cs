@@ -20,7 +20,6 @@ namespace CalculadoraAcessivel.Testes
         static Janela()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", PastaConfiguracoes);
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
         }
 
         /// <summary>Sem arquivo de configurações guardado: como na primeira abertura.</summary>
