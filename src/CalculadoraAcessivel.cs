@@ -339,7 +339,7 @@ namespace CalculadoraAcessivel.Interface
             List<Control> regioes = new List<Control> { guias }; regioes.AddRange(ModoAtual.Regioes().Where(c => c != null && c.Visible));
             int atual = -1;
             for (int i = regioes.Count - 1; i >= 0; i--) if (regioes[i].ContainsFocus) { atual = i; break; }
-            if (atual < 0 && ModoAtual.Ferramentas != null && ModoAtual.Ferramentas.ContemFoco) atual = regioes.IndexOf(ModoAtual.Ferramentas.Categoria);
+            if (atual <= 0 && ModoAtual.Ferramentas != null && ModoAtual.Ferramentas.ContemFoco) atual = regioes.IndexOf(ModoAtual.Ferramentas.Categoria);
             int destino = atual < 0 ? 0 : (atual + direcao + regioes.Count) % regioes.Count;
             regioes[destino].Focus();
         }

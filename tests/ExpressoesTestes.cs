@@ -29,6 +29,11 @@ namespace CalculadoraAcessivel.Testes
                 Assert.StartsWith("-4", basica.Area.Calcular("-2^2"));
                 Assert.Equal("Expressão numérica", basica.Ferramentas.Ferramenta.Text);
                 Assert.StartsWith("Resultado: -4\r\n", basica.Ferramentas.Resultados.Text);
+                Assert.Equal("37", basica.Area.Calcular("mmc(12; 18) + 1"));
+                Assert.Equal("Expressão numérica", basica.Ferramentas.Ferramenta.Text);
+                PainelCientifica cientifica = janela.Modo<PainelCientifica>();
+                cientifica.Area.Calcular("media(4; 8) * 2");
+                Assert.Equal("", cientifica.Ferramentas.Resultados.Text);
             }
         }
     }

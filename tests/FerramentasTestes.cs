@@ -16,6 +16,7 @@ namespace CalculadoraAcessivel.Testes
         [InlineData(0, "Potências e raízes", "Raiz e simplificação de radicais", "Radicando=72|Índice=2", "Forma simplificada: 6√2")]
         [InlineData(1, "Equações", "Equação do 2º grau (ax² + bx + c = 0)", "a=1|b=-5|c=6", "x₁ = 2 e x₂ = 3|Delta = 1")]
         [InlineData(1, "Sistemas e matrizes", "Sistema linear 2×2", "a₁=1|b₁=1|c₁=3|a₂=1|b₂=-1|c₂=1", "x = 2; y = 1")]
+        [InlineData(1, "Sistemas e matrizes", "Sistema linear 2×2", "a₁=raiz(2)|b₁=1|c₁=1|a₂=2|b₂=raiz(2)|c₂=3", "Sistema impossível|Determinante principal: 0")]
         [InlineData(1, "Estatística", "Estatística de uma lista", "Dados=2; 4; 4; 4; 5; 5; 7; 9", "Média: 5\r\n|Mediana: 4,5|Desvio padrão populacional: 2\r\n")]
         [InlineData(1, "Números complexos", "Operações com números complexos", "a (parte real de z₁)=1|b (parte imaginária de z₁)=2|c (parte real de z₂)=3|d (parte imaginária de z₂)=4", "Soma: 4 + 6i|Produto: -5 + 10i")]
         [InlineData(1, "Matemática financeira", "Juros simples", "Capital=1000|Taxa (% por período)=2|Tempo (períodos)=5", "Juros: 100\r\n|Montante: 1100")]

@@ -88,17 +88,18 @@ namespace CalculadoraAcessivel.Testes
                 AreaExpressao area = janela.Modo<PainelBasica>().Area;
                 for (int i = 1; i <= 55; i++) area.Calcular(i + " + 1");
                 janela.Modo<PainelProgramador>().Area.Calcular("0xF0 and 0x3C");
+                area.Historico.SelectedIndex = 2;
+                area.Historico.Tecla(Keys.Return);
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(area.Entrada, new object[] { new KeyPressEventArgs('-') });
+                Assert.Equal("53 + 1", area.Entrada.Text);
+                area.Historico.Tecla(Keys.Delete);
+                Assert.Equal(54, area.Historico.Items.Count);
                 area.Entrada.Clear();
                 area.Entrada.Tecla(Keys.Up);
                 area.Entrada.Tecla(Keys.Up);
                 Assert.Equal("54 + 1", area.Entrada.Text);
                 area.Entrada.Tecla(Keys.Down);
                 Assert.Equal("55 + 1", area.Entrada.Text);
-                area.Historico.SelectedIndex = 2;
-                area.Historico.Tecla(Keys.Return);
-                Assert.Equal("53 + 1", area.Entrada.Text);
-                area.Historico.Tecla(Keys.Delete);
-                Assert.Equal(54, area.Historico.Items.Count);
                 janela.Close();
             }
             using (JanelaPrincipal janela = Janela.Abrir())
@@ -124,6 +125,9 @@ namespace CalculadoraAcessivel.Testes
                 Assert.True(cientifica.Area.Entrada.Focused);
                 janela.Menu("Modo/Ir para as ferramentas").PerformClick();
                 Assert.True(cientifica.Ferramentas.Categoria.Focused);
+                cientifica.Ferramentas.Ferramenta.Focus();
+                janela.Menu("Modo/Próxima região").PerformClick();
+                Assert.True(cientifica.Ferramentas.ContemFoco);
                 janela.Menu("Modo/Ir para a expressão").PerformClick();
                 janela.Menu("Modo/Próxima região").PerformClick();
                 Assert.True(cientifica.Area.Resultado.Focused);
@@ -344,6 +348,12 @@ namespace CalculadoraAcessivel.Testes
                 Assert.Equal("7+", basica.Area.Entrada.Text);
                 basica.Todos().OfType<Button>().First(b => b.AccessibleName == "Apagar tudo").PerformClick();
                 Assert.Equal("", basica.Area.Entrada.Text);
+                foreach (Button tecla in new[] { "1", "2" }.Select(n => basica.Todos().OfType<Button>().First(b => b.AccessibleName == n)))
+                {
+                    tecla.Focus();  // o clique leva o foco à tecla, que o devolve à expressão
+                    tecla.PerformClick();
+                }
+                Assert.Equal("12", basica.Area.Entrada.Text);
             }
         }
 

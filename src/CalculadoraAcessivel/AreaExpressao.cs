@@ -259,6 +259,7 @@ namespace CalculadoraAcessivel.Interface
                 recemCalculado = false;
             }
             Entrada.SelectedText = texto;
+            Entrada.Select(Entrada.SelectionStart, 0);
         }
 
         public void Apagar()
@@ -303,6 +304,7 @@ namespace CalculadoraAcessivel.Interface
             ItemHistorico item = Selecionado;
             if (item == null) { Voz.Anunciar("O histórico está vazio."); return; }
             Entrada.Text = item.Expressao;
+            recemCalculado = false;
             Entrada.Focus();
             Entrada.SelectionStart = Entrada.TextLength;
         }

@@ -24,9 +24,10 @@ namespace CalculadoraAcessivel
             Application.ThreadException += (s, e) => Erro(e.Exception);
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Erro(e.ExceptionObject as Exception);
 
-            Armazenamento logo = new Armazenamento();
+            Armazenamento logo;
             try
             {
+                logo = new Armazenamento();
                 logo.Carregar();
             }
             catch (Exception ex)

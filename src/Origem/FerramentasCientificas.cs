@@ -575,7 +575,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     for (int c = col; c < n; c++) m[l][c] = Valor.Subtrair(m[l][c], Valor.Multiplicar(f, m[col][c]));
                 }
             }
-            if (!sinal.EhExato) return Valor.De(Valor.Limpar(sinal.D));
+            if (!sinal.EhExato) return QuaseZero(sinal) ? Valor.Zero : Valor.De(Valor.Limpar(sinal.D));
             return sinal;
         }
 

@@ -42,7 +42,7 @@ namespace CalculadoraAcessivel.Ferramentas
                 return new Sugestao("Fatoração, divisores e número primo", new string[] { m.Groups[1].Value });
             if ((m = M(t, @"simplificar\s*\(\s*([+\-]?\d+(?:[.,]\d+)?)\s*/\s*([+\-]?\d+(?:[.,]\d+)?)\s*\)?")).Success)
                 return new Sugestao("Simplificar fração", new string[] { m.Groups[1].Value, m.Groups[2].Value });
-            if ((m = M(t, @"(?:mmc|mdc|lcm|gcd)\s*\((.+?)\)?")).Success)
+            if ((m = M(t, @"(?:mmc|mdc|lcm|gcd)\s*\(([^)]+)\)?")).Success)
                 return new Sugestao("MMC e MDC com fatoração", new string[] { Lista(m.Groups[1].Value) });
             if ((m = M(t, @"(?:raiz|sqrt|rq)\s*\(\s*([+\-]?\d+(?:[.,]\d+)?)\s*(?:;\s*(\d+)\s*)?\)?")).Success)
                 return new Sugestao("Raiz e simplificação de radicais", new string[] { m.Groups[1].Value, m.Groups[2].Success ? m.Groups[2].Value : "2" });
@@ -87,7 +87,7 @@ namespace CalculadoraAcessivel.Ferramentas
         public static Sugestao Cientifica(string texto)
         {
             Match m;
-            if ((m = M(Normalizar(texto), @"(?:media|média|mean|mediana|median|moda|dp|dpp|dpa|desvio|varp|vara|variancia|variância|amplitude)\s*\((.+?)\)?")).Success)
+            if ((m = M(Normalizar(texto), @"(?:media|média|mean|mediana|median|moda|dp|dpp|dpa|desvio|varp|vara|variancia|variância|amplitude)\s*\(([^)]+)\)?")).Success)
                 return new Sugestao("Estatística de uma lista", new string[] { Lista(m.Groups[1].Value) });
             return null;
         }
