@@ -41,7 +41,7 @@ namespace CalculadoraAcessivel.Matematica
         public static bool NomeConhecido(string nome, ContextoInteiro c)
         {
             string n = Texto.Normalizar(nome);
-            return Funcoes.Contains(n) || n == "ans" || c.Variaveis.ContainsKey(n);
+            return Funcoes.Contains(n) || n == "ans" || n == "resp" || c.Variaveis.ContainsKey(n);
         }
 
         public static BigInteger Avaliar(No no, ContextoInteiro c)

@@ -47,6 +47,7 @@ namespace CalculadoraAcessivel.Testes
                 string resultado = programador.Area.Calcular("FF + 1");
                 Assert.StartsWith("100", resultado);
                 Assert.Contains("Decimal: 256", resultado);
+                Assert.StartsWith("Erro: 'resp' é o nome de uma função", programador.Area.Calcular("resp = 5"));
             }
         }
     }

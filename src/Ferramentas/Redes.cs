@@ -413,6 +413,7 @@ namespace CalculadoraAcessivel.Ferramentas
             if (itens.Length < 2) throw new ErroCalculo("Informe pelo menos duas redes, como 192.168.0.0/24; 192.168.1.0/24.");
 
             ulong menor = ulong.MaxValue; ulong maior = 0; ulong somaEndereços = 0;
+            List<ulong[]> faixas = new List<ulong[]>();
             foreach (string item in itens)
             {
                 uint ip; int prefixo; bool padrao;
@@ -422,6 +423,7 @@ namespace CalculadoraAcessivel.Ferramentas
                 if (rede < menor) menor = rede;
                 if (fim > maior) maior = fim;
                 somaEndereços += Total(prefixo);
+                faixas.Add(new ulong[] { rede, fim });
             }
 
             // maior prefixo cuja máscara mantém a rede do menor endereço e cobre até o maior
@@ -438,6 +440,8 @@ namespace CalculadoraAcessivel.Ferramentas
             s.Add("Ela cobre de " + Ip(cand) + " até " + Ip((uint)(cand + Total(p) - 1)) + " (" + N(Total(p)) + " endereços).");
             if (Total(p) > somaEndereços)
                 s.Add("Atenção: a super-rede inclui " + N(Total(p) - somaEndereços) + " endereços que não estão nas redes informadas (ou as redes se sobrepõem).");
+            else if (faixas.Where((a, i) => faixas.Where((b, j) => j != i && b[0] <= a[0] && a[0] <= b[1]).Any()).Any())
+                s.Add("Atenção: as redes informadas se sobrepõem; a super-rede pode incluir endereços que não estão nelas.");
             else
                 s.Add("A sumarização é exata: cobre somente as redes informadas.");
             return s;

@@ -14,7 +14,7 @@ namespace CalculadoraAcessivel.Matematica
         private static readonly Regex Atribuicao = new Regex(
             @"^\s*([\p{L}_][\p{L}\p{Nd}_]*)\s*=\s*(.+)$", RegexOptions.CultureInvariant);
         private static readonly Regex PorcentagemDe = new Regex(
-            @"^\s*(.+?)\s*%\s*(?:de|of)\s+(.+)$", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+            @"^\s*((?:[\p{L}_][\p{L}\p{Nd}_]*\s*=\s*)?)(.+?)\s*%\s*(?:de|of)\s+(.+)$", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
         private static readonly Regex Comando = new Regex(
             @"^\s*(fatorar|fatorizar|primo|divisores|simplificar)\s*\((.*)\)?\s*$",
             RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
@@ -33,10 +33,10 @@ namespace CalculadoraAcessivel.Matematica
             if (s.Length == 0)
                 throw new ErroCalculo("A expressão está vazia.");
 
-            // "20% de 350" → "(20)*(350)/100" (também vale "20% of 350").
+            // "20% de 350" → "(20)*(350)/100" (também vale "20% of 350"); "x = 20% de 350" → "x = (20)*(350)/100".
             var pct = PorcentagemDe.Match(s);
             if (pct.Success)
-                s = "(" + pct.Groups[1].Value + ")*(" + pct.Groups[2].Value + ")/100";
+                s = pct.Groups[1].Value + "(" + pct.Groups[2].Value + ")*(" + pct.Groups[3].Value + ")/100";
 
             var cmd = Comando.Match(Texto.SemAcentos(s));
             if (cmd.Success)
@@ -87,7 +87,7 @@ namespace CalculadoraAcessivel.Matematica
             if (m.Success)
             {
                 nomeGuardar = Texto.Normalizar(m.Groups[1].Value);
-                if (AvaliadorInteiro.Funcoes.Contains(nomeGuardar) || nomeGuardar == "ans")
+                if (AvaliadorInteiro.Funcoes.Contains(nomeGuardar) || nomeGuardar == "ans" || nomeGuardar == "resp")
                     throw new ErroCalculo("'" + m.Groups[1].Value + "' é o nome de uma função. Escolha outro nome para a variável.");
                 if (c.Base == 16 && Sintaxe.SoDigitosHex(nomeGuardar))
                     throw new ErroCalculo("Na base hexadecimal, '" + nomeGuardar +
@@ -195,7 +195,7 @@ namespace CalculadoraAcessivel.Matematica
                               .Append(" = ").Append(Formatacao.Inteiro(prox)).Append("; ");
                             atual = prox;
                         }
-                    if (passos < 40)
+                    if (atual.IsOne)
                         r.Detalhes.Add(new Linha(sb.ToString().TrimEnd(' ', ';') + "."));
                     r.DetalhesFalados = 0;
                     break;

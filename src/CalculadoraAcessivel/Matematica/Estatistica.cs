@@ -43,6 +43,8 @@ namespace CalculadoraAcessivel.Matematica
         /// <summary>Valores mais repetidos (pode haver mais de um). Vazio se nada se repete.</summary>
         public static List<Valor> Modas(List<Valor> dados)
         {
+            if (dados.Count == 0)
+                throw new ErroCalculo("Informe pelo menos um valor.");
             var ord = Ordenar(dados);
             var grupos = new List<KeyValuePair<Valor, int>>();
             foreach (var v in ord)
@@ -96,6 +98,8 @@ namespace CalculadoraAcessivel.Matematica
         {
             var ord = Ordenar(dados);
             int n = ord.Count;
+            if (n == 0)
+                throw new ErroCalculo("Informe pelo menos um valor.");
             if (n < 2)
                 return ord[0];
             var metade = qual == 1 ? ord.GetRange(0, n / 2) : ord.GetRange((n + 1) / 2, n / 2);

@@ -642,6 +642,11 @@ namespace CalculadoraAcessivel.Matematica
 
             if (BigInteger.Abs(n) > 1000)
             {
+                if (x.Sinal < 0 && !n.IsEven)
+                {
+                    return Negar(Potencia(Negar(x), De(1.0 / (double)n)));
+                }
+
                 return Potencia(x, De(1.0 / (double)n));
             }
 

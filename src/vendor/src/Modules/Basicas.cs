@@ -53,7 +53,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     if (inteiro.Sign < 0) n = -n;
                     Saida s = Fracoes.ParaSaida(Fracoes.Simplificar(n, den));
                     s.Linhas.Insert(0, new Linha(Formatacao.Inteiro(inteiro) + " e " + Formatacao.Inteiro(num) + "/" + Formatacao.Inteiro(den)
-                        + " = (" + Formatacao.Inteiro(BigInteger.Abs(inteiro)) + " × " + Formatacao.Inteiro(den) + " + " + Formatacao.Inteiro(num)
+                        + " = " + (inteiro.Sign < 0 ? "-(" : "(") + Formatacao.Inteiro(BigInteger.Abs(inteiro)) + " × " + Formatacao.Inteiro(den) + " + " + Formatacao.Inteiro(num)
                         + ")/" + Formatacao.Inteiro(den) + " = " + Formatacao.Inteiro(n) + "/" + Formatacao.Inteiro(den),
                         "Fração imprópria: " + Formatacao.Falavel(Formatacao.Inteiro(n)) + " sobre " + Formatacao.Falavel(Formatacao.Inteiro(den))));
                     s.LinhasFaladas = 2;

@@ -43,6 +43,13 @@ namespace CalculadoraAcessivel.Ferramentas
             Boolean negativo = false;
             int i = 0;
             Func<Item> ultimo = delegate { return l.Count > 0 ? l[l.Count - 1] : null; };
+            // Um termo negativo depois de ÷ ou ^ vai entre parênteses: a ÷ ((−1) × b), não (a ÷ (−1)) × b.
+            Stack<int> fechar = new Stack<int>();
+            int prof = 0;
+            Action fecharTermo = delegate
+            {
+                while (fechar.Count > 0 && fechar.Peek() == prof) { fechar.Pop(); prof--; l.Add(new Item { Tipo = 'f', Par = ')' }); }
+            };
             Action<Item> colocar = delegate (Item item)
             {
                 Item ult = ultimo();
@@ -50,7 +57,10 @@ namespace CalculadoraAcessivel.Ferramentas
                     throw new ErroCalculo("Falta um operador entre " +
                         Mostrar(new List<Item> { ult }) + " e o número seguinte.");
                 if (ult != null && (ult.Tipo == 'n' || ult.Tipo == 'f'))
+                {
+                    fecharTermo();
                     l.Add(Operador('×'));
+                }
                 if (negativo)
                 {
                     negativo = false;
@@ -61,6 +71,11 @@ namespace CalculadoraAcessivel.Ferramentas
                     }
                     else
                     {
+                        if (ult != null && ult.Tipo == 'o' && (ult.Op == '÷' || ult.Op == '^'))
+                        {
+                            l.Add(new Item { Tipo = 'a', Par = '(' });
+                            fechar.Push(++prof);
+                        }
                         l.Add(Numero(new Racional(-1)));
                         l.Add(Operador('×'));
                     }
@@ -118,7 +133,8 @@ namespace CalculadoraAcessivel.Ferramentas
                     if (sinalAntes)
                         throw new ErroCalculo("O operador " + op +
                             " precisa de um número antes dele.");
-                    if (op == '^') MenosAntesDaPotencia(l);
+                    if (op == '^') MenosAntesDaPotencia(l, fechar, ref prof);
+                    else fecharTermo();
                     l.Add(Operador(op));
                     i++;
                     continue;
@@ -129,7 +145,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     Item ult = ultimo();
                     if (ult == null || (ult.Tipo != 'n' && ult.Tipo != 'f'))
                         throw new ErroCalculo("O expoente " + c + " precisa de um número antes dele.");
-                    MenosAntesDaPotencia(l);
+                    MenosAntesDaPotencia(l, fechar, ref prof);
                     l.Add(Operador('^'));
                     l.Add(Numero(new Racional(c == '²' ? 2 : 3)));
                     i++;
@@ -147,11 +163,14 @@ namespace CalculadoraAcessivel.Ferramentas
                 {
                     case '(': case '[': case '{':
                         colocar(new Item { Tipo = 'a', Par = c });
+                        prof++;
                         i++;
                         continue;
                     case ')': case ']': case '}':
                         if (negativo)
                             throw new ErroCalculo("Há um sinal de menos sem número antes de " + c + ".");
+                        fecharTermo();
+                        prof--;
                         l.Add(new Item { Tipo = 'f', Par = c });
                         i++;
                         continue;
@@ -162,16 +181,23 @@ namespace CalculadoraAcessivel.Ferramentas
             }
 
             if (negativo) throw new ErroCalculo("A expressão termina com um sinal de menos.");
+            fecharTermo();
             if (l.Count == 0) throw new ErroCalculo("A expressão está vazia.");
             return l;
         }
 
-        private static void MenosAntesDaPotencia(List<Item> l)
+        private static void MenosAntesDaPotencia(List<Item> l, Stack<int> fechar, ref int prof)
         {
             Item ult = l.Count > 0 ? l[l.Count - 1] : null;
             if (ult == null || ult.Tipo != 'n' || !ult.Unario) return;
             ult.Valor = -ult.Valor;
             ult.Unario = false;
+            Item op = l.Count > 1 ? l[l.Count - 2] : null;
+            if (op != null && op.Tipo == 'o' && (op.Op == '÷' || op.Op == '^'))
+            {
+                l.Insert(l.Count - 1, new Item { Tipo = 'a', Par = '(' });
+                fechar.Push(++prof);
+            }
             l.Insert(l.Count - 1, Numero(new Racional(-1)));
             l.Insert(l.Count - 1, Operador('×'));
         }
