@@ -440,7 +440,7 @@ namespace CalculadoraAcessivel.Ferramentas
             s.Add("Ela cobre de " + Ip(cand) + " até " + Ip((uint)(cand + Total(p) - 1)) + " (" + N(Total(p)) + " endereços).");
             if (Total(p) > somaEndereços)
                 s.Add("Atenção: a super-rede inclui " + N(Total(p) - somaEndereços) + " endereços que não estão nas redes informadas (ou as redes se sobrepõem).");
-            else if (faixas.Where((a, i) => faixas.Where((b, j) => j != i && b[0] <= a[0] && a[0] <= b[1]).Any()).Any())
+            else if (faixas.Any(a => faixas.Count(b => b[0] <= a[0] && a[0] <= b[1]) > 1))
                 s.Add("Atenção: as redes informadas se sobrepõem; a super-rede pode incluir endereços que não estão nelas.");
             else
                 s.Add("A sumarização é exata: cobre somente as redes informadas.");

@@ -50,6 +50,13 @@ namespace CalculadoraAcessivel.Ferramentas
             {
                 while (fechar.Count > 0 && fechar.Peek() == prof) { fechar.Pop(); prof--; l.Add(new Item { Tipo = 'f', Par = ')' }); }
             };
+            Action<int> abrirTermo = delegate (int onde)
+            {
+                Item op = onde > 0 ? l[onde - 1] : null;
+                if (op == null || op.Tipo != 'o' || (op.Op != '÷' && op.Op != '^')) return;
+                l.Insert(onde, new Item { Tipo = 'a', Par = '(' });
+                fechar.Push(++prof);
+            };
             Action<Item> colocar = delegate (Item item)
             {
                 Item ult = ultimo();
@@ -71,11 +78,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     }
                     else
                     {
-                        if (ult != null && ult.Tipo == 'o' && (ult.Op == '÷' || ult.Op == '^'))
-                        {
-                            l.Add(new Item { Tipo = 'a', Par = '(' });
-                            fechar.Push(++prof);
-                        }
+                        abrirTermo(l.Count);
                         l.Add(Numero(new Racional(-1)));
                         l.Add(Operador('×'));
                     }
@@ -133,7 +136,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     if (sinalAntes)
                         throw new ErroCalculo("O operador " + op +
                             " precisa de um número antes dele.");
-                    if (op == '^') MenosAntesDaPotencia(l, fechar, ref prof);
+                    if (op == '^') MenosAntesDaPotencia(l, abrirTermo);
                     else fecharTermo();
                     l.Add(Operador(op));
                     i++;
@@ -145,7 +148,7 @@ namespace CalculadoraAcessivel.Ferramentas
                     Item ult = ultimo();
                     if (ult == null || (ult.Tipo != 'n' && ult.Tipo != 'f'))
                         throw new ErroCalculo("O expoente " + c + " precisa de um número antes dele.");
-                    MenosAntesDaPotencia(l, fechar, ref prof);
+                    MenosAntesDaPotencia(l, abrirTermo);
                     l.Add(Operador('^'));
                     l.Add(Numero(new Racional(c == '²' ? 2 : 3)));
                     i++;
@@ -186,18 +189,13 @@ namespace CalculadoraAcessivel.Ferramentas
             return l;
         }
 
-        private static void MenosAntesDaPotencia(List<Item> l, Stack<int> fechar, ref int prof)
+        private static void MenosAntesDaPotencia(List<Item> l, Action<int> abrirTermo)
         {
             Item ult = l.Count > 0 ? l[l.Count - 1] : null;
             if (ult == null || ult.Tipo != 'n' || !ult.Unario) return;
             ult.Valor = -ult.Valor;
             ult.Unario = false;
-            Item op = l.Count > 1 ? l[l.Count - 2] : null;
-            if (op != null && op.Tipo == 'o' && (op.Op == '÷' || op.Op == '^'))
-            {
-                l.Insert(l.Count - 1, new Item { Tipo = 'a', Par = '(' });
-                fechar.Push(++prof);
-            }
+            abrirTermo(l.Count - 1);
             l.Insert(l.Count - 1, Numero(new Racional(-1)));
             l.Insert(l.Count - 1, Operador('×'));
         }
