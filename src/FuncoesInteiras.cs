@@ -118,7 +118,10 @@ namespace CalculadoraAcessivel.Matematica
                     return c.Ajustar(BigInteger.Remainder(x, y));
                 case "^":
                     if (y.Sign < 0) throw new ErroCalculo("No modo programador o expoente não pode ser negativo.", posicao);
-                    return c.Ajustar(BigInteger.ModPow(c.SemSinal(x), y, c.Modulo));
+                    // a potência exata mostra o estouro; com expoente maior que a palavra, só 0, 1 e -1 cabem
+                    if (y <= c.Bits) return c.Ajustar(BigInteger.Pow(x, (int)y));
+                    if (BigInteger.Abs(x) > 1) c.Ajustado = true;
+                    return c.Ajustar(BigInteger.ModPow(x, y, c.Modulo));
                 case "and": return c.Ajustar(x & y);
                 case "or": return c.Ajustar(x | y);
                 case "xor": return c.Ajustar(x ^ y);

@@ -48,6 +48,10 @@ namespace CalculadoraAcessivel.Testes
                 Assert.StartsWith("100", resultado);
                 Assert.Contains("Decimal: 256", resultado);
                 Assert.StartsWith("Erro: 'resp' é o nome de uma função", programador.Area.Calcular("resp = 5"));
+                programador.Area.Calcular("10^20");
+                Assert.Contains("estouro", Voz.UltimoResultado);
+                programador.Area.Calcular("(-2)^3");
+                Assert.DoesNotContain("estouro", Voz.UltimoResultado);
             }
         }
     }
