@@ -452,8 +452,10 @@ namespace CalculadoraAcessivel.Interface
 
         private void AplicarFonte()
         {
+            Font anterior = Font;
             Font = new Font("Segoe UI", cfg.TamanhoFonte);
             foreach (PainelModo m in modos) m.AjustarFonte(Font);
+            if (anterior != DefaultFont) anterior.Dispose();
         }
 
         private void MostrarSituacao(string texto)

@@ -250,7 +250,10 @@ cfg.ComSinal=comSinal.Checked;
 cfg.TamanhoFonte=(float)fonte.Value;
 cfg.TecladoNaTabulacao=teclado.Checked;
 if(aplicar!=null)aplicar();
+Font anterior=Font;
 Font=new Font(Font.FontFamily,cfg.TamanhoFonte);
+//A anterior é desta janela ou é a da janela principal, que aplicar acabou de trocar e liberar.
+anterior.Dispose();
 Voz.Anunciar("Configurações aplicadas.",false);
 }
 private void Dicas()

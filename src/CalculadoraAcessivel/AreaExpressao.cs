@@ -111,8 +111,12 @@ namespace CalculadoraAcessivel.Interface
 
         public void AjustarFonte(Font fonteBase)
         {
+            Font entrada = Entrada.Font, resultado = Resultado.Font;
             Entrada.Font = new Font(fonteBase.FontFamily, fonteBase.Size + 4);
             Resultado.Font = new Font(fonteBase.FontFamily, fonteBase.Size + 2);
+            // Na primeira vez as duas ainda herdam a fonte da janela, que não é desta área.
+            if (entrada != fonteBase) entrada.Dispose();
+            if (resultado != fonteBase) resultado.Dispose();
             Historico.Height = (int)(fonteBase.GetHeight() * 7) + 10;
         }
 

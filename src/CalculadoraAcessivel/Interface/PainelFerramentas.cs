@@ -290,8 +290,12 @@ namespace CalculadoraAcessivel.Interface
 
         public void AjustarFonte(System.Drawing.Font fonteBase)
         {
+            System.Drawing.Font titulo = Titulo.Font, resultados = Resultados.Font;
             Titulo.Font = new System.Drawing.Font(fonteBase.FontFamily, fonteBase.Size + 2, System.Drawing.FontStyle.Bold);
             Resultados.Font = new System.Drawing.Font(fonteBase.FontFamily, fonteBase.Size + 1);
+            // Na primeira vez as duas ainda herdam a fonte da janela, que não é deste painel.
+            if (titulo != fonteBase) titulo.Dispose();
+            if (resultados != fonteBase) resultados.Dispose();
         }
     }
 }
