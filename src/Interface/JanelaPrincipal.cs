@@ -259,8 +259,8 @@ namespace CalculadoraAcessivel.Interface
 
             ToolStripMenuItem ajudaMenu = new ToolStripMenuItem("Aj&uda");
             Item(ajudaMenu, "&Ajuda deste modo", Keys.F1, delegate { MostrarAjuda(ModoAtual.Topico); });
-            Item(ajudaMenu, "&Lista de teclas de atalho", Keys.Shift | Keys.F1, delegate { MostrarAjuda(13); });
-            Item(ajudaMenu, "Lista de &funções", Keys.None, delegate { MostrarAjuda(12); });
+            Item(ajudaMenu, "&Lista de teclas de atalho", Keys.Shift | Keys.F1, delegate { MostrarAjuda(Topicos.Atalhos); });
+            Item(ajudaMenu, "Lista de &funções", Keys.None, delegate { MostrarAjuda(Topicos.Funcoes); });
             Item(ajudaMenu, "&Manual completo no navegador", Keys.Control | Keys.F1, delegate { Manual.AbrirNoNavegador(0); });
             Item(ajudaMenu, "Manual em &texto", Keys.None, delegate { Manual.Abrir(Pastas.Documento("manual.txt"), "o manual em texto"); });
             Item(ajudaMenu, "Termos de &uso", Keys.None, delegate { JanelaTexto.MostrarArquivo(this, "Termos de uso", "termos-de-uso.txt", Font); });

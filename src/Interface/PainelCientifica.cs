@@ -11,7 +11,7 @@ namespace CalculadoraAcessivel.Interface
     {
         public override string Titulo { get { return "Científica"; } }
         public override string Apresentacao { get { return "Modo científico: trigonometria, logaritmos, estatística, equações, matrizes e números complexos. Ângulos em " + ContextoReal.NomeAngulo(contexto.Angulo) + "."; } }
-        public override int Topico { get { return 8; } }
+        public override int Topico { get { return Topicos.Cientifica; } }
 
         private readonly ContextoReal contexto;
         public readonly Label RotuloAngulo = Ui.Rotulo("Unidade de â&ngulo (Ctrl+G alterna):");
@@ -61,7 +61,7 @@ namespace CalculadoraAcessivel.Interface
     {
         public override string Titulo { get { return "Programador"; } }
         public override string Apresentacao { get { return "Modo programador: base " + AvaliadorInteiro.NomeCurtoBase(contexto.Base) + ", " + contexto.Bits + " bits " + (contexto.ComSinal ? "com sinal" : "sem sinal") + ". Sub-redes nas ferramentas."; } }
-        public override int Topico { get { return Ferramentas.ContemFoco && Ferramentas.CategoriaAtual.IndexOf("IP", StringComparison.Ordinal) >= 0 ? 10 : 9; } }
+        public override int Topico { get { return Ferramentas.ContemFoco && Ferramentas.CategoriaAtual.IndexOf("IP", StringComparison.Ordinal) >= 0 ? Topicos.Redes : Topicos.Programador; } }
 
         private readonly ContextoInteiro contexto;
         private BigInteger? ultimo;
@@ -167,7 +167,7 @@ namespace CalculadoraAcessivel.Interface
     {
         public override string Titulo { get { return "Geometria"; } }
         public override string Apresentacao { get { return "Geometria: figuras planas, triângulos, círculo, sólidos e geometria analítica."; } }
-        public override int Topico { get { return 11; } }
+        public override int Topico { get { return Topicos.Geometria; } }
 
         public readonly Label RotuloReferencia = Ui.Rotulo("Fórmulas de todas as figuras (consulta):");
         public readonly TextBox Referencia = Ui.CaixaLeitura("Fórmulas de todas as figuras", 24);
