@@ -188,16 +188,15 @@ namespace CalculadoraAcessivel.Interface
             opcoes.DropDownItems.Add(sig);
             foreach (int digitos in new[] { 6, 8, 10, 12, 15 })
             {
-                int d = digitos;
-                ToolStripMenuItem it = Item(sig, d + " algarismos", Keys.None, delegate
+                ToolStripMenuItem it = Item(sig, digitos + " algarismos", Keys.None, delegate
                 {
-                    cfg.Algarismos = d;
-                    Formatacao.Algarismos = d;
+                    cfg.Algarismos = digitos;
+                    Formatacao.Algarismos = digitos;
                     Salvar();
                     AtualizarMenus();
-                    Voz.Anunciar("Resultados com até " + d + " algarismos significativos.");
+                    Voz.Anunciar("Resultados com até " + digitos + " algarismos significativos.");
                 });
-                it.Tag = d;
+                it.Tag = digitos;
                 itensAlgarismos.Add(it);
             }
             itemMilhar = Item(opcoes, "Separador de &milhar nos resultados", Keys.None, delegate

@@ -311,7 +311,7 @@ namespace CalculadoraAcessivel.Matematica
 
             r.Detalhes.Add(new Linha("Palavra de " + c.Bits.ToString(CultureInfo.InvariantCulture) + " bits " + (c.ComSinal ? "com sinal" : "sem sinal") + "."));
 
-            r.DetalhesFalados = c.Base == 10 ? 1 : 1;
+            r.DetalhesFalados = 1;
             return r;
         }
 

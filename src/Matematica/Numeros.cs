@@ -85,7 +85,7 @@ namespace CalculadoraAcessivel.Matematica
             BigInteger x = BigInteger.One << ((bits + k - 1) / k);
             for (; ; )
             {
-                BigInteger y = (((BigInteger)(k - 1) * x) + (n / BigInteger.Pow(x, k - 1))) / (BigInteger)k;
+                BigInteger y = (((k - 1) * x) + (n / BigInteger.Pow(x, k - 1))) / k;
                 if (y >= x)
                 {
                     return x;

@@ -23,7 +23,7 @@ namespace CalculadoraAcessivel.Matematica
         }
 
         /// <summary>Analisa a expressão inteira; lança ErroCalculo se ela estiver incompleta.</summary>
-        /// <summary>baseEntrada: 2 (dígitos 0-1), 8 ou 16 (padrão); só vale em modo inteiro.</summary>
+        /// <param name="baseEntrada">2 (dígitos 0-1), 8 ou 16 (padrão); só vale em modo inteiro.</param>
         public static No Analisar(string texto, bool modoInteiro, int baseEntrada, Func<string, bool> nomeConhecido)
         {
             if (string.IsNullOrWhiteSpace(texto)) throw new ErroCalculo("A expressão está vazia.");
@@ -210,8 +210,7 @@ namespace CalculadoraAcessivel.Matematica
                 Token t = Consumir();
                 if (Atual.Tipo == TipoToken.Fim)
                     throw new ErroCalculo("Falta o expoente depois do sinal de potência, na posição " + (t.Posicao + 1) + ".", t.Posicao);
-                No base_ = Binario("^", esq, Unaria(), t.Posicao);  // ^ é assim (direita-para-esquerda)
-                return base_;
+                return Binario("^", esq, Unaria(), t.Posicao);  // ^ é assim (direita-para-esquerda)
             }
             return esq;
         }
@@ -317,10 +316,9 @@ namespace CalculadoraAcessivel.Matematica
         public static bool SoDigitosHex(string s)
         {
             if (string.IsNullOrEmpty(s)) return false;
-            string digitos = s;
-            for (int i = 0; i < digitos.Length; i++)
+            for (int i = 0; i < s.Length; i++)
             {
-                char c = digitos[i];
+                char c = s[i];
                 if (Numeros.ValorDigito(c) >= 16 && c != '_') return false;
             }
             return true;
