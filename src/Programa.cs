@@ -24,11 +24,11 @@ namespace CalculadoraAcessivel
             Application.ThreadException += (s, e) => Erro(e.Exception);
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Erro(e.ExceptionObject as Exception);
 
-            Armazenamento logo;
+            Armazenamento armazenamento;
             try
             {
-                logo = new Armazenamento();
-                logo.Carregar();
+                armazenamento = new Armazenamento();
+                armazenamento.Carregar();
             }
             catch (Exception ex)
             {
@@ -37,7 +37,7 @@ namespace CalculadoraAcessivel
                 return;
             }
 
-            using (JanelaPrincipal janela = new JanelaPrincipal(logo))
+            using (JanelaPrincipal janela = new JanelaPrincipal(armazenamento))
                 Application.Run(janela);
         }
 

@@ -60,8 +60,8 @@ namespace CalculadoraAcessivel.Testes
         public static string Usar(this PainelFerramentas painel, string categoria, string ferramenta, params string[] campos)
         {
             painel.Categoria.SelectedItem = categoria;
-            painel.Ferramenta.SelectedItem = painel.Ferramenta.Items.Cast<ItemFerramenta>().Single(i => i.F.Nome == ferramenta);
-            Campo[] definidos = ((ItemFerramenta)painel.Ferramenta.SelectedItem).F.Campos;
+            painel.Ferramenta.SelectedItem = painel.Ferramenta.Items.Cast<ItemFerramenta>().Single(i => i.Ferramenta.Nome == ferramenta);
+            Campo[] definidos = ((ItemFerramenta)painel.Ferramenta.SelectedItem).Ferramenta.Campos;
             List<Control> controles = painel.Categoria.Parent.Todos().ToList();
             foreach (string campo in campos)
             {

@@ -364,9 +364,9 @@ namespace CalculadoraAcessivel.Ferramentas
             if (double.IsNaN(a) || double.IsInfinity(a) || a > 1e12)
                 throw new ErroCalculo("Ângulo grande demais para separar em graus, minutos e segundos (limite: 10^12 graus).");
             long d = (long)Math.Floor(a);
-            double mesmod = (a - d) * 60;
-            int m = (int)Math.Floor(mesmod);
-            double segundos = Math.Round((mesmod - m) * 60, 2);
+            double minutos = (a - d) * 60;
+            int m = (int)Math.Floor(minutos);
+            double segundos = Math.Round((minutos - m) * 60, 2);
             if (segundos >= 60) { segundos -= 60; m++; }
             if (m >= 60) { m -= 60; d++; }
             return sinal + d + "° " + m + "' " + F(segundos) + "\"";

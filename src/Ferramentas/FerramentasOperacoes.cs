@@ -206,11 +206,11 @@ namespace CalculadoraAcessivel.Ferramentas
             int vai = 0;
             for (int k = 0; k < l; k++)
             {
-                var donos = new List<int>();
-                foreach (string t in alinhados) if (k < t.Length) donos.Add(Digito(t, k));
-                int soma = vai + donos.Sum();
+                var algarismos = new List<int>();
+                foreach (string t in alinhados) if (k < t.Length) algarismos.Add(Digito(t, k));
+                int soma = vai + algarismos.Sum();
                 string linha = Maiuscula(Casa(k, casasTotal)) + ": " + (vai > 0 ? vai + " que veio + " : "") +
-                    string.Join(" + ", donos.Select(d => d.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray()) + " = " + soma + ". ";
+                    string.Join(" + ", algarismos.Select(d => d.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray()) + " = " + soma + ". ";
                 linha += soma >= 10 ? "Escreve " + (soma % 10) + " e vai " + (soma / 10) + "." : "Escreve " + soma + ".";
                 if (casasTotal > 0 && k == casasTotal - 1) linha += " Depois desta coluna vem a vírgula.";
                 s.Add(linha);
@@ -359,10 +359,10 @@ namespace CalculadoraAcessivel.Ferramentas
             }
             else
             {
-                BigInteger qk2 = resto / D;
-                resto = resto - qk2 * D;
-                s.Add("Pega " + (resto + qk2 * D) + (i > 1 ? ", os " + i + " primeiros algarismos, porque é o primeiro número que dá para dividir por " + D : "") + ". " + (resto + qk2 * D).ToString()
-                    + " ÷ " + D + " = " + qk2 + ", porque " + qk2 + " × " + D + " = " + (qk2 * D) + "; subtraindo, sobra " + resto + ".");
+                BigInteger primeiroQuociente = resto / D;
+                resto = resto - primeiroQuociente * D;
+                s.Add("Pega " + (resto + primeiroQuociente * D) + (i > 1 ? ", os " + i + " primeiros algarismos, porque é o primeiro número que dá para dividir por " + D : "") + ". " + (resto + primeiroQuociente * D).ToString()
+                    + " ÷ " + D + " = " + primeiroQuociente + ", porque " + primeiroQuociente + " × " + D + " = " + (primeiroQuociente * D) + "; subtraindo, sobra " + resto + ".");
                 while (i < n.Length)
                 {
                     int y = n[i] - '0';
@@ -381,19 +381,19 @@ namespace CalculadoraAcessivel.Ferramentas
             {
                 s.Add("Como sobrou resto, coloca a vírgula no quociente e acrescenta um zero ao resto para continuar:");
                 var vistos = new Dictionary<BigInteger, int>();
-                var coc = new System.Text.StringBuilder();
+                var decimais = new System.Text.StringBuilder();
                 BigInteger r = resto;
-                while (!r.IsZero && coc.Length < 12)
+                while (!r.IsZero && decimais.Length < 12)
                 {
                     if (vistos.ContainsKey(r)) { s.Add("O resto " + r + " já apareceu antes: os algarismos vão se repetir para sempre. É uma dízima periódica."); break; }
-                    vistos[r] = coc.Length;
+                    vistos[r] = decimais.Length;
                     BigInteger rr = r * 10;
                     BigInteger qq = rr / D;
-                    coc.Append(qq.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    decimais.Append(qq.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     s.Add("  " + rr + " ÷ " + D + " = " + qq + "; sobra " + (rr - qq * D) + ".");
                     r = rr - qq * D;
                 }
-                s.Add("Quociente com casas decimais: " + qk + "," + coc.ToString() + (r.IsZero ? "" : "…"));
+                s.Add("Quociente com casas decimais: " + qk + "," + decimais.ToString() + (r.IsZero ? "" : "…"));
             }
             return s;
         }

@@ -188,8 +188,8 @@ namespace CalculadoraAcessivel.Interface
     // para o site, o blog e os termos de uso.
     sealed class JanelaSobre : Form
     {
-        public const string Site = "https://www.site-do-autor.example";
-        public const string Blog = "https://www.blog.site-do-autor.example";
+        public const string EnderecoSite = "https://www.site-do-autor.example";
+        public const string EnderecoBlog = "https://www.blog.site-do-autor.example";
 
         public JanelaSobre(Font fonte)
         {
@@ -215,23 +215,23 @@ namespace CalculadoraAcessivel.Interface
             var caixa = new TextBox { ReadOnly = true, Multiline = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill,
                 BackColor = SystemColors.Window, Text = conteudo, AccessibleName = "Sobre a Calculadora Acessível", TabIndex = 0 };
 
-            Button pesquisarSite = Ui.Botao("Visitar o &site: www.site-do-autor.example", "Visitar o site www.site-do-autor.example");
-            Button pesquisarBlog = Ui.Botao("Visitar o &blog: blog.site-do-autor.example", "Visitar o blog blog.site-do-autor.example");
+            Button visitarSite = Ui.Botao("Visitar o &site: www.site-do-autor.example", "Visitar o site www.site-do-autor.example");
+            Button visitarBlog = Ui.Botao("Visitar o &blog: blog.site-do-autor.example", "Visitar o blog blog.site-do-autor.example");
             Button termos = Ui.Botao("&Termos de uso", "Termos de uso");
             Button fechar = Ui.Botao("Fechar (Esc)", "Fechar"); fechar.DialogResult = DialogResult.Cancel;
-            pesquisarSite.Click += delegate { Manual.Abrir(Site, "o site do autor no navegador"); };
-            pesquisarBlog.Click += delegate { Manual.Abrir(Blog, "o blog do autor no navegador"); };
+            visitarSite.Click += delegate { Manual.Abrir(EnderecoSite, "o site do autor no navegador"); };
+            visitarBlog.Click += delegate { Manual.Abrir(EnderecoBlog, "o blog do autor no navegador"); };
             termos.Click += delegate { JanelaTexto.MostrarArquivo(this, "Termos de uso", "termos-de-uso.txt", Font); };
 
             var rodape = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, Padding = new Padding(6), TabIndex = 1 };
-            rodape.Controls.Add(pesquisarSite); rodape.Controls.Add(pesquisarBlog); rodape.Controls.Add(termos); rodape.Controls.Add(fechar);
+            rodape.Controls.Add(visitarSite); rodape.Controls.Add(visitarBlog); rodape.Controls.Add(termos); rodape.Controls.Add(fechar);
             Controls.Add(caixa); Controls.Add(rodape); CancelButton = fechar;
             Shown += delegate { caixa.Focus(); caixa.SelectionStart = 0; caixa.SelectionLength = 0; };
 
             if (Voz.Ajuda != null)
             {
-                Voz.Dica(pesquisarSite, "Abre o site de Carlos Modelo no navegador padrão.");
-                Voz.Dica(pesquisarBlog, "Abre o blog de Carlos Modelo no navegador padrão.");
+                Voz.Dica(visitarSite, "Abre o site de Carlos Modelo no navegador padrão.");
+                Voz.Dica(visitarBlog, "Abre o blog de Carlos Modelo no navegador padrão.");
                 Voz.Dica(termos, "Mostra os termos de uso da Calculadora Acessível.");
                 Voz.Dica(caixa, "Informações sobre a versão, o autor e a pasta das configurações. Use as setas para ler.");
             }

@@ -185,8 +185,8 @@ namespace CalculadoraAcessivel.Interface
 
         public void Calcular()
         {
-            string d = Entrada.Text.Trim();
-            if (d.Length == 0)
+            string digitado = Entrada.Text.Trim();
+            if (digitado.Length == 0)
             {
                 Voz.Anunciar("Digite uma conta e pressione Enter. Por exemplo: 2 + 3 * 4. F1 abre a ajuda.");
                 return;
@@ -195,7 +195,7 @@ namespace CalculadoraAcessivel.Interface
             if (Interceptar != null)
             {
                 bool tomada = false;
-                try { tomada = Interceptar(d); } catch { tomada = false; }
+                try { tomada = Interceptar(digitado); } catch { tomada = false; }
                 if (tomada)
                 {
                     posicaoHistorico = -1;
@@ -203,17 +203,17 @@ namespace CalculadoraAcessivel.Interface
                     return;
                 }
             }
-            string da = d;
-            if (Ultimo != null && ContinuarDoResultado() && ComecaComOperador(d)) da = "ans" + d;
+            string conta = digitado;
+            if (Ultimo != null && ContinuarDoResultado() && ComecaComOperador(digitado)) conta = "ans" + digitado;
 
             ResultadoCalculo r;
             try
             {
-                r = calcular(da);
+                r = calcular(conta);
             }
             catch (ErroCalculo erro)
             {
-                MostrarErro(erro.Message, erro.Posicao - (da.Length - d.Length));
+                MostrarErro(erro.Message, erro.Posicao - (conta.Length - digitado.Length));
                 return;
             }
             catch (Exception erro)
@@ -223,9 +223,9 @@ namespace CalculadoraAcessivel.Interface
             }
 
             Ultimo = r;
-            UltimaConta = da == d ? d : null;
+            UltimaConta = conta == digitado ? digitado : null;
             Resultado.Text = r.TextoCompleto();
-            AdicionarAoHistorico(da, r.Principal);
+            AdicionarAoHistorico(conta, r.Principal);
             posicaoHistorico = -1;
             rascunho = "";
             // O cursor volta ao fim da expressão.

@@ -4,8 +4,8 @@ namespace CalculadoraAcessivel.Interface
 {
     internal sealed class ItemFerramenta
     {
-        public Ferramenta F;
+        public Ferramenta Ferramenta;
         public bool ComCategoria;
-        public override string ToString() { return ComCategoria ? F.Nome + " (" + F.Categoria + ")" : F.Nome; }
+        public override string ToString() { return ComCategoria ? Ferramenta.Nome + " (" + Ferramenta.Categoria + ")" : Ferramenta.Nome; }
     }
 }

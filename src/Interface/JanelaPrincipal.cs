@@ -264,8 +264,8 @@ namespace CalculadoraAcessivel.Interface
             Item(ajudaMenu, "Manual em &texto", Keys.None, delegate { Manual.Abrir(Pastas.Documento("manual.txt"), "o manual em texto"); });
             Item(ajudaMenu, "Termos de &uso", Keys.None, delegate { JanelaTexto.MostrarArquivo(this, "Termos de uso", "termos-de-uso.txt", Font); });
             ajudaMenu.DropDownItems.Add(new ToolStripSeparator());
-            Item(ajudaMenu, "&Site do autor (www.site-do-autor.example)", Keys.None, delegate { Manual.Abrir("https://www.site-do-autor.example", "o site do autor no navegador"); });
-            Item(ajudaMenu, "&Blog do autor (blog.site-do-autor.example)", Keys.None, delegate { Manual.Abrir("https://www.blog.site-do-autor.example", "o blog do autor no navegador"); });
+            Item(ajudaMenu, "&Site do autor (www.site-do-autor.example)", Keys.None, delegate { Manual.Abrir(JanelaSobre.EnderecoSite, "o site do autor no navegador"); });
+            Item(ajudaMenu, "&Blog do autor (blog.site-do-autor.example)", Keys.None, delegate { Manual.Abrir(JanelaSobre.EnderecoBlog, "o blog do autor no navegador"); });
             ajudaMenu.DropDownItems.Add(new ToolStripSeparator());
             Item(ajudaMenu, "S&obre a Calculadora Acessível", Keys.None, delegate { using (JanelaSobre janela = new JanelaSobre(Font)) janela.ShowDialog(this); });
 
@@ -304,13 +304,13 @@ namespace CalculadoraAcessivel.Interface
             AtualizarMenus();
             if (iniciando) return;
             bool viaTeclado = guias.Focused && !trocaPeloMenu;
-            if (!viaTeclado || Voz.FalaAtiva) Voz.Anunciar(ModoAtual.Apresentacao, foiAlerta: true);
+            if (!viaTeclado || Voz.FalaAtiva) Voz.Anunciar(ModoAtual.Apresentacao, interromper: true);
             if (!viaTeclado) BeginInvoke((Action)delegate { ModoAtual.FocarInicio(); });
         }
 
         private void TrocarModo(int indice)
         {
-            if (guias.SelectedIndex == indice) { ModoAtual.FocarInicio(); Voz.Anunciar(ModoAtual.Apresentacao, foiAlerta: true); return; }
+            if (guias.SelectedIndex == indice) { ModoAtual.FocarInicio(); Voz.Anunciar(ModoAtual.Apresentacao, interromper: true); return; }
             // No Mono, o TabControl toma o foco ao trocar de guia: a troca pelo menu não é a do teclado nas guias.
             trocaPeloMenu = true;
             guias.SelectedIndex = indice;
@@ -474,7 +474,7 @@ namespace CalculadoraAcessivel.Interface
             ModoAtual.FocarInicio();
             if (!armazenamento.ArquivoExistia)
             {
-                Voz.Anunciar("Bem-vindo à Calculadora Acessível. Digite uma conta e pressione Enter para ouvir o resultado. Ctrl+1 a Ctrl+4 trocam de modo. F1 abre a ajuda.", foiAlerta: false);
+                Voz.Anunciar("Bem-vindo à Calculadora Acessível. Digite uma conta e pressione Enter para ouvir o resultado. Ctrl+1 a Ctrl+4 trocam de modo. F1 abre a ajuda.", interromper: false);
                 Salvar();
             }
         }

@@ -130,12 +130,12 @@ namespace CalculadoraAcessivel.Interface
             Ferramenta.BeginUpdate();
             Ferramenta.Items.Clear();
             var lista = porNome ? todas.OrderBy(x => x.Nome, StringComparer.CurrentCultureIgnoreCase) : todas.Where(x => x.Categoria == categoria);
-            foreach (var f in lista) Ferramenta.Items.Add(new ItemFerramenta { F = f, ComCategoria = porNome });
+            foreach (var f in lista) Ferramenta.Items.Add(new ItemFerramenta { Ferramenta = f, ComCategoria = porNome });
             Ferramenta.EndUpdate();
             int escolhida = 0;
             if (nomePreferido != null)
                 for (int i = 0; i < Ferramenta.Items.Count; i++)
-                    if (((ItemFerramenta)Ferramenta.Items[i]).F.Nome == nomePreferido) escolhida = i;
+                    if (((ItemFerramenta)Ferramenta.Items[i]).Ferramenta.Nome == nomePreferido) escolhida = i;
             if (Ferramenta.Items.Count > 0)
             {
                 if (Ferramenta.SelectedIndex == escolhida) MostrarFerramenta();
@@ -147,7 +147,7 @@ namespace CalculadoraAcessivel.Interface
         private void MostrarFerramenta()
         {
             var item = Ferramenta.SelectedItem as ItemFerramenta;
-            atual = item == null ? null : item.F;
+            atual = item == null ? null : item.Ferramenta;
             int n = atual == null ? 0 : atual.Campos.Length;
             Descricao.Text = atual == null ? "" : atual.Descricao + (n == 0 ? " Esta ferramenta não tem campos: pressione o botão Calcular." : "");
             for (int i = 0; i < MaxCampos; i++)

@@ -17,11 +17,11 @@ namespace CalculadoraAcessivel.Interface
 
         public static void Anunciar(string texto) { Anunciar(texto, true); }
 
-        public static void Anunciar(string texto, bool foiAlerta)
+        public static void Anunciar(string texto, bool interromper)
         {
             if (string.IsNullOrWhiteSpace(texto)) return;
-            if (FalaAtiva) Fala.Say(texto, foiAlerta);
-            else if (Notificador != null && !Notificador.IsDisposed) { try { Notificador.Notify(texto, foiAlerta, "CalculadoraAcessivel.Avisos"); } catch (Exception) { } }
+            if (FalaAtiva) Fala.Say(texto, interromper);
+            else if (Notificador != null && !Notificador.IsDisposed) { try { Notificador.Notify(texto, interromper, "CalculadoraAcessivel.Avisos"); } catch (Exception) { } }
             if (Situacao != null) Situacao(texto);
         }
 

@@ -335,8 +335,8 @@ namespace CalculadoraAcessivel.Matematica
 
                 case "piso": case "floor": case "chao":
                     Exigir(f, 1, 1, "piso(3,7)");
-                    Valor pi = Avaliar(f.Argumentos[0], c);
-                    return pi.EhExato ? Valor.De(pi.Exato.Piso()) : Valor.De(Math.Floor(pi.Real));
+                    Valor piso = Avaliar(f.Argumentos[0], c);
+                    return piso.EhExato ? Valor.De(piso.Exato.Piso()) : Valor.De(Math.Floor(piso.Real));
 
                 case "teto": case "ceil":
                     Exigir(f, 1, 1, "teto(3,2)");

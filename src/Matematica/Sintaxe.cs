@@ -27,11 +27,11 @@ namespace CalculadoraAcessivel.Matematica
         public static No Analisar(string texto, bool modoInteiro, int baseEntrada, Func<string, bool> nomeConhecido)
         {
             if (string.IsNullOrWhiteSpace(texto)) throw new ErroCalculo("A expressão está vazia.");
-            var le = new Sintaxe(Lexico.Ler(texto, modoInteiro, baseEntrada), modoInteiro, nomeConhecido);
-            if (le.Atual.Tipo == TipoToken.Fim)
+            var analisador = new Sintaxe(Lexico.Ler(texto, modoInteiro, baseEntrada), modoInteiro, nomeConhecido);
+            if (analisador.Atual.Tipo == TipoToken.Fim)
                 throw new ErroCalculo("A expressão está vazia.");
-            No raiz = le.Expressao();
-            Token sobra = le.Atual;
+            No raiz = analisador.Expressao();
+            Token sobra = analisador.Atual;
             if (sobra.Tipo != TipoToken.Fim)
             {
                 if (sobra.Tipo == TipoToken.Fecha)
@@ -328,11 +328,11 @@ namespace CalculadoraAcessivel.Matematica
         public static No AnalisarInteiro(string texto, int baseEntrada, Func<string, bool> nomeConhecido)
         {
             if (string.IsNullOrWhiteSpace(texto)) throw new ErroCalculo("A expressão está vazia.");
-            var le = new Sintaxe(Lexico.Ler(texto, true, baseEntrada), true, nomeConhecido) { baseHex = baseEntrada };
-            if (le.Atual.Tipo == TipoToken.Fim)
+            var analisador = new Sintaxe(Lexico.Ler(texto, true, baseEntrada), true, nomeConhecido) { baseHex = baseEntrada };
+            if (analisador.Atual.Tipo == TipoToken.Fim)
                 throw new ErroCalculo("A expressão está vazia.");
-            No raiz = le.Expressao();
-            Token sobra = le.Atual;
+            No raiz = analisador.Expressao();
+            Token sobra = analisador.Atual;
             if (sobra.Tipo != TipoToken.Fim)
             {
                 if (sobra.Tipo == TipoToken.Fecha)
@@ -586,10 +586,10 @@ namespace CalculadoraAcessivel.Matematica
             string misto = null, mistoFala = null;
             if (System.Numerics.BigInteger.Abs(q.Num) > q.Den)
             {
-                var partes = System.Numerics.BigInteger.DivRem(System.Numerics.BigInteger.Abs(q.Num), q.Den, out var resto);
+                var inteiros = System.Numerics.BigInteger.DivRem(System.Numerics.BigInteger.Abs(q.Num), q.Den, out var resto);
                 string pre = q.Sinal < 0 ? "-" : "";
-                misto = pre + Inteiro(partes) + " e " + Inteiro(resto) + "/" + Inteiro(q.Den);
-                mistoFala = (q.Sinal < 0 ? "menos " : "") + Falavel(Inteiro(partes)) + (partes.IsOne ? " inteiro e " : " inteiros e ") +
+                misto = pre + Inteiro(inteiros) + " e " + Inteiro(resto) + "/" + Inteiro(q.Den);
+                mistoFala = (q.Sinal < 0 ? "menos " : "") + Falavel(Inteiro(inteiros)) + (inteiros.IsOne ? " inteiro e " : " inteiros e ") +
                             Falavel(Inteiro(resto)) + " sobre " + Falavel(Inteiro(q.Den));
             }
 
