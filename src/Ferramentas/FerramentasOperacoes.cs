@@ -264,14 +264,14 @@ namespace CalculadoraAcessivel.Ferramentas
                 }
                 else
                 {
-                    int De = d1 - emprestado;
-                    string antes = emprestado == 1 ? "o " + d1 + " emprestou 1 e ficou " + De + ". " : "";
-                    if (De < d0)
+                    int disponivel = d1 - emprestado;
+                    string antes = emprestado == 1 ? "o " + d1 + " emprestou 1 e ficou " + disponivel + ". " : "";
+                    if (disponivel < d0)
                     {
-                        linha = ordem + antes + De + " − " + d0 + " não dá: pega 1 emprestado da casa da esquerda e o " + De + " vira " + (De + 10) + ". " + (De + 10) + " − " + d0 + " = " + (De + 10 - d0) + ".";
+                        linha = ordem + antes + disponivel + " − " + d0 + " não dá: pega 1 emprestado da casa da esquerda e o " + disponivel + " vira " + (disponivel + 10) + ". " + (disponivel + 10) + " − " + d0 + " = " + (disponivel + 10 - d0) + ".";
                         emprestaPara = 1;
                     }
-                    else linha = ordem + antes + De + " − " + d0 + " = " + (De - d0) + ".";
+                    else linha = ordem + antes + disponivel + " − " + d0 + " = " + (disponivel - d0) + ".";
                 }
                 if (casas > 0 && k == casas - 1) linha += " Depois desta coluna vem a vírgula.";
                 s.Add(linha);
@@ -294,15 +294,15 @@ namespace CalculadoraAcessivel.Ferramentas
             BigInteger ma, mb;
             int ca, cb;
             if (!ParaDecimal(a.Abs(), out ma, out ca) || !ParaDecimal(b.Abs(), out mb, out cb)) { s.Add("Há frações que não são decimais exatos. Para multiplicar frações, use a ferramenta Operação com duas frações."); return s; }
-            string m2 = mb.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            if (m2.Length > 15 || ma.ToString(System.Globalization.CultureInfo.InvariantCulture).Length > 30) { s.Add("Os números são longos demais para mostrar a conta armada."); return s; }
+            string multiplicador = mb.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (multiplicador.Length > 15 || ma.ToString(System.Globalization.CultureInfo.InvariantCulture).Length > 30) { s.Add("Os números são longos demais para mostrar a conta armada."); return s; }
             ArmarConta(s, new List<string> { Dec(ma, ca), Dec(mb, cb) }, "×");
             if (ca + cb > 0)
                 s.Add("Primeiro, multiplica como se não houvesse vírgulas: " + ma + " × " + mb + ".");
             var parciais = new List<BigInteger>();
-            for (int k = 0; k < m2.Length; k++)
+            for (int k = 0; k < multiplicador.Length; k++)
             {
-                int d = Digito(m2, k);
+                int d = Digito(multiplicador, k);
                 BigInteger parcial = ma * d;
                 BigInteger valor = parcial * BigInteger.Pow(10, k);
                 parciais.Add(valor);
